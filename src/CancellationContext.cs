@@ -28,12 +28,8 @@ namespace Meta.Numerics {
         /// </summary>
         public static CancellationContext Context {
             get {
-                // The check-and-create is not locked, so two threads reading Context at once can
-                // each construct an instance; one wins the field and an action set on the other
-                // instance is lost. Reading Context once before any worker threads start avoids
-                // this.
                 if (_ctx == null) {
-                    _ctx = new CancellationContext();
+                    Interlocked.CompareExchange(ref _ctx, new CancellationContext(), null);
                 }
                 return (_ctx);
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Threading;
 using Meta.Numerics;
 using Xunit;
@@ -39,6 +40,34 @@ public class CancellationContextTests {
         }
         Compute(100, 40);
         Assert.Equal(100, done);
+    }
+
+    /// <summary>
+    /// Threads that read Context for the first time at once all get the application's one instance.
+    /// </summary>
+    [Fact]
+    public void ThreadsReadingContextAtOnceGetOneInstance() {
+        FieldInfo field = typeof(CancellationContext).GetField("_ctx", BindingFlags.NonPublic | BindingFlags.Static);
+        const int threadCount = 4;
+        for (int round = 0; round < 500; round++) {
+            field.SetValue(null, null);
+            CancellationContext[] seen = new CancellationContext[threadCount];
+            Thread[] threads = new Thread[threadCount];
+            using (Barrier barrier = new Barrier(threadCount)) {
+                for (int t = 0; t < threadCount; t++) {
+                    int i = t;
+                    threads[i] = new Thread(() => {
+                        barrier.SignalAndWait();
+                        seen[i] = CancellationContext.Context;
+                    });
+                    threads[i].Start();
+                }
+                foreach (Thread thread in threads) {
+                    thread.Join();
+                }
+            }
+            Assert.All(seen, context => Assert.Same(seen[0], context));
+        }
     }
 
 }
